@@ -42,7 +42,7 @@ namespace Demo
         /// of its start date.
         /// </summary>
         private readonly static string nowDate = System.DateTime.Now.ToString("yyyy-MM-dd");
-        private readonly static string logFilePath = "log\\com" + nowDate + ".log";
+        private readonly static string logFilePath = "log/com" + nowDate + ".log";
         
         private Mutex mutex = new Mutex();
         private ConcurrentQueue<string> logMessageQueue = new ConcurrentQueue<string>();
@@ -138,11 +138,11 @@ namespace Demo
             {
                 Directory.CreateDirectory("log");
             }
-            String fileRootPath = "log\\com" + nowDate + ".log";
+            String fileRootPath = "log/com" + nowDate + ".log";
 
             // Cleanup runs once per start, before this run's first line is written. With 4 kept,
             // at most four dated log files remain.
-            DeleteOldLogs("log\\", 4);
+            DeleteOldLogs("log/", 4);
             string nowdate = Date_now();
             logMessageQueue.Enqueue("\n\n" + nowdate + "GOV APP V1.06 StartUp:");
 
@@ -221,7 +221,7 @@ namespace Demo
                 
                 switch (command)
                 {
-                    case cmd.get_fw_vision:
+                    case cmd.get_fw_version:
                         {
                             // Raw[3] is the payload length. The version text is the payload minus
                             // 8 bytes and starts at Raw[9]. It is copied only when the length is

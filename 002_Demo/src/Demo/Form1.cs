@@ -51,7 +51,7 @@ namespace Demo
         /// Static, so it is fixed once per process.
         /// </summary>
         private static string nowDate = DateTime.Now.ToString("yyyy-MM-dd");
-        private static string logFilePath = "log\\com" + nowDate + ".log";
+        private static string logFilePath = "log/com" + nowDate + ".log";
         ConcurrentQueue<string> logMessageQueue = new ConcurrentQueue<string>();
         SerialPortSetting sps = new SerialPortSetting();    //ser通过串口配置文件获取参数
 
@@ -155,8 +155,8 @@ namespace Demo
 
             // The file name uses the date captured at startup, so a session running past midnight
             // keeps writing to the first day's file.
-            string log_file = "log\\com" + nowDate + ".log";
-            DeleteOldLogs("log\\", 4);
+            string log_file = "log/com" + nowDate + ".log";
+            DeleteOldLogs("log/", 4);
 
             string now_date = Date_now();
             logMessageQueue.Enqueue("\n\n" + now_date + "GOV APP V1.14 StartUp:");
@@ -920,7 +920,7 @@ namespace Demo
         private void downloadThread()
         {
             var pendingVer = FirmwareUpdateService.ParseFirmwareVersion(pathTextBox.Text);
-            logWrite("pendingVer" + pendingVer.ToString() + pathTextBox.Text);
+            logWrite("pendingVer" + pendingVer?.ToString() + pathTextBox.Text);
             logWrite("currentVer" + FW_Main_version.ToString() + "." + FW_Sub_version.ToString());
 
             // Devices on firmware 1.53 are blocked from upgrading unless FirmwareUpdateService
