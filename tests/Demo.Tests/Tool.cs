@@ -27,6 +27,8 @@ namespace Demo.Tests
         private static readonly Control ui;
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "demo-tests-" + Process.GetCurrentProcess().Id);
 
+        private static readonly string LogPath = "log/com" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
+        private readonly long logStart = File.Exists(LogPath) ? new FileInfo(LogPath).Length : 0;
         private Process device;
 
         public Form Form { get; private set; }
@@ -129,11 +131,14 @@ namespace Demo.Tests
             });
         }
 
-        public static string Log()
+        /// <summary>What the log got since this tool was made.</summary>
+        public string Log()
         {
-            string path = "log/com" + DateTime.Now.ToString("yyyy-MM-dd") + ".log";
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var stream = new FileStream(LogPath, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Position = Math.Min(logStart, stream.Length);
                 return new StreamReader(stream).ReadToEnd();
+            }
         }
 
         public static void WaitFor(Func<bool> condition, string what, int milliseconds = 10000)
