@@ -1,7 +1,7 @@
 // Stand-in for the serial-communication library KoboldCom, which no registry serves: its serial
 // port. On these machines a COM port is the file COM<n> in the working folder, which the device
 // stand-in (stubs/governor.py) links to its pty; Mono's System.IO.Ports cannot open a pty, so the
-// port is read and written as a FileStream, and received on a background thread.
+// port is read and written as FileStreams, and received on a background thread.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -17,58 +17,64 @@ namespace KoboldCom
 
     public class SerialPort
     {
-        private FileStream stream;
+        // Reading and writing get a stream each: a FileStream is not safe for a read on one thread
+        // and a write on another.
+        private FileStream writer;
 
         internal event Action<byte[]> DataReceived;
 
-        public bool IsOpen => stream != null;
+        public bool IsOpen => writer != null;
 
         public bool Open(SerialPortSetting setting)
         {
             Close();
-            FileStream opened;
+            string name = "COM" + setting.Port;
+            FileStream reader, opened;
             try
             {
-                opened = new FileStream("COM" + setting.Port, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+                reader = new FileStream(name, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+                opened = new FileStream(name, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
             }
             catch (IOException)
             {
                 return false;
             }
-            stream = opened;
-            new Thread(() => Receive(opened)) { IsBackground = true }.Start();
+            writer = opened;
+            new Thread(() => Receive(reader, opened)) { IsBackground = true }.Start();
             return true;
         }
 
         /// <summary>
-        /// Only marks the port closed: the receive thread closes the file within 50 ms, so a
-        /// receive handler may call this without waiting on itself.
+        /// The receive thread closes its side within 50 ms, so a receive handler may call this
+        /// without waiting on itself.
         /// </summary>
         public void Close()
         {
-            stream = null;
+            FileStream opened = writer;
+            writer = null;
+            opened?.Dispose();
         }
 
         public void Write(byte[] buffer, int offset, int count)
         {
-            FileStream opened = stream ?? throw new InvalidOperationException("The port is not open.");
+            FileStream opened = writer ?? throw new InvalidOperationException("The port is not open.");
             opened.Write(buffer, offset, count);
             opened.Flush();
         }
 
-        private void Receive(FileStream opened)
+        private void Receive(FileStream reader, FileStream opened)
         {
             var buffer = new byte[4096];
-            var fds = new[] { new PollFd { fd = opened.SafeFileHandle.DangerousGetHandle().ToInt32(), events = POLLIN } };
+            var fds = new[] { new PollFd { fd = reader.SafeFileHandle.DangerousGetHandle().ToInt32(), events = POLLIN } };
             try
             {
-                while (stream == opened)
+                while (writer == opened)
                 {
                     // A port that was closed (and perhaps opened again) while waiting leaves its
                     // bytes to the new reader.
-                    if (poll(fds, 1, 50) <= 0 || stream != opened)
+                    if (poll(fds, 1, 50) <= 0 || writer != opened)
                         continue;
-                    int count = opened.Read(buffer, 0, buffer.Length);
+                    int count = reader.Read(buffer, 0, buffer.Length);
                     if (count <= 0)
                         break;
                     var chunk = new byte[count];
@@ -82,7 +88,7 @@ namespace KoboldCom
             }
             finally
             {
-                opened.Dispose();
+                reader.Dispose();
             }
         }
 

@@ -57,8 +57,8 @@ namespace Demo.Tests
                 if (program == "002")
                 {
                     Assert.Equal("BOOT V1.02", tool.Text("label1BOOT_Ver"));
-                    Tool.WaitFor(() => tool.Log().Contains("PCB Type: " + T_PcbType.Extended), "the PCB type in the log");
-                    Assert.Contains("MCU UID: 10 11 12 13 14 15 16 17 18 19 1A 1B", tool.Log());
+                    Tool.WaitFor(() => tool.Log().Contains("MCU UID: 10 11 12 13 14 15 16 17 18 19 1A 1B"), "the MCU UID in the log");
+                    Assert.Contains("PCB Type: " + T_PcbType.Extended, tool.Log());
                 }
             }
         }

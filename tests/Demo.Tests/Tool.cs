@@ -71,11 +71,14 @@ namespace Demo.Tests
         public void Start()
         {
             Type type = Program == "001" ? typeof(v001::Demo.Form1) : typeof(v002::Demo.Form1);
-            Do(() =>
+            bool shown = false;
+            ui.BeginInvoke(new Action(() =>
             {
                 Form = (Form)Activator.CreateInstance(type);
                 Form.Show();
-            });
+                shown = true;
+            }));
+            WaitFor(() => shown, "the window to open");
         }
 
         /// <summary>Starts the device stand-in on COM7 with the program's PID and the given options.</summary>
