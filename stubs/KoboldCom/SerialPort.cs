@@ -102,7 +102,8 @@ namespace KoboldCom
             public short revents;
         }
 
+        // count is an nfds_t, an unsigned long.
         [DllImport("libc")]
-        private static extern int poll([In, Out] PollFd[] fds, uint count, int timeout);
+        private static extern int poll([In, Out] PollFd[] fds, ulong count, int timeout);
     }
 }

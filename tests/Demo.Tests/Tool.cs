@@ -44,6 +44,10 @@ namespace Demo.Tests
         {
             Directory.CreateDirectory(Folder);
             Environment.CurrentDirectory = Folder;
+            // Mono's file dialog opens in the folder it used last, and stops on one that is gone.
+            typeof(Form).Assembly.GetType("System.Windows.Forms.MWFConfig")
+                .GetMethod("SetValue", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static)
+                .Invoke(null, new object[] { "FileDialog", "LastFolder", Folder });
             var ready = new ManualResetEvent(false);
             Control host = null;
             var thread = new Thread(() =>
