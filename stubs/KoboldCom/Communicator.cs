@@ -10,7 +10,7 @@ namespace KoboldCom
     {
         public SerialPort Com { get; }
 
-        /// <summary>The object handed in: an analyzer, or an object whose properties hold them.</summary>
+        /// <summary>The object handed in, whose properties hold the analyzers.</summary>
         public object Analyzers { get; }
 
         public event Action<byte[]> OnRawDataReceived;
@@ -19,9 +19,7 @@ namespace KoboldCom
         {
             Com = com;
             Analyzers = analyzers;
-            List<IAnalyzer> list = analyzers is IAnalyzer single
-                ? new List<IAnalyzer> { single }
-                : analyzers.GetType().GetProperties().Select(p => p.GetValue(analyzers)).OfType<IAnalyzer>().ToList();
+            List<IAnalyzer> list = analyzers.GetType().GetProperties().Select(p => p.GetValue(analyzers)).OfType<IAnalyzer>().ToList();
             com.DataReceived += bytes =>
             {
                 OnRawDataReceived?.Invoke(bytes);

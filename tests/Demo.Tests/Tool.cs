@@ -63,16 +63,15 @@ namespace Demo.Tests
             ui = host;
         }
 
-        public Tool(string program, string device = null, bool start = true)
+        public Tool(string program, string device = null)
         {
             Program = program;
             if (device != null)
                 StartDevice(device);
-            if (start)
-                Start();
+            Start();
         }
 
-        public void Start()
+        private void Start()
         {
             Type type = Program == "001" ? typeof(v001::Demo.Form1) : typeof(v002::Demo.Form1);
             bool shown = false;
