@@ -245,11 +245,11 @@ namespace Demo
                             FW_vision.Append("FW Vision:");
                             FW_vision.Append(Encoding.ASCII.GetString(vision));
                             logWrite("Geted " + FW_vision.ToString());
-                            // The version text is expected as "main.minor". The parse needs at
-                            // least one dot and numeric parts.
+                            // The version text is expected as "main.minor". A part that is
+                            // missing or not a number reads as 0.
                             string[] str1 = Encoding.ASCII.GetString(vision).Split('.');
-                            int primary_version = int.Parse(str1[0]);
-                            int minor_version = int.Parse(str1[1]);
+                            int.TryParse(str1[0], out int primary_version);
+                            int.TryParse(str1.ElementAtOrDefault(1), out int minor_version);
                             BeginInvoke(new Action(() =>
                             {
                                 toolStripStatusLabel6.Text = FW_vision.ToString();
@@ -294,17 +294,17 @@ namespace Demo
                         break;
                     case cmd.read_pram:                        
                         {
-                            pram_read_s.Set();
                             int error = m.Raw[4];
                             int acc_level, dec_level, moed, pols, thr_chanle;
                             decimal gear;
                             int MaxPropRPM, MinPropRPM, GovPgain, GovIgain;
-                            // A parameter reply shorter than 17 bytes is dropped after the wait
-                            // has already been released.
+                            // A parameter reply shorter than 17 bytes is dropped, and the wait is
+                            // left to time out.
                             if (m.Raw.Length < 17)
                             {
                                 break;
                             }
+                            pram_read_s.Set();
                             acc_level = m.Raw[4];
                             dec_level = m.Raw[5];
                             moed = m.Raw[6];
@@ -329,10 +329,6 @@ namespace Demo
 
                             BeginInvoke(new Action(() =>
                             {
-                                // Acc and dec levels are 1 to 9 on the wire and 0 to 8 as list
-                                // indexes.
-                                comboBoxAcc.SelectedIndex = acc_level - 1;
-                                comboBoxDec.SelectedIndex = dec_level - 1;
                                 // On firmware with main version above 0 and sub version 10 or
                                 // higher, the device mode is shifted down by one and capped at 3
                                 // before it is used as the list index. For example, device mode 4
@@ -349,6 +345,11 @@ namespace Demo
                                     } 
                                 }
                                 comboBoxMode.SelectedIndex = moed;
+                                // Acc and dec levels are 1 to 9 on the wire and 0 to 8 as list
+                                // indexes. They are set after the mode, whose change handler sets
+                                // its own presets.
+                                comboBoxAcc.SelectedIndex = acc_level - 1;
+                                comboBoxDec.SelectedIndex = dec_level - 1;
                                 numericUpDownPoles.Value = pols;
                                 comboBox_ThrottleChannel.SelectedIndex = thr_chanle;
                                 numericUpDown_Gear.Value = gear;
@@ -546,8 +547,9 @@ namespace Demo
             data[10] = (byte)((gear_temp >> 8) & 0xFF);
 
             // The text boxes accept only digits and backspace, and allow at most 5 characters. So
-            // the largest value is 99999, which is held at 0xFFFF to fit the 16-bit field.
-            int maxRPM = int.Parse(textBoxMaxPropRPM.Text);
+            // the largest value is 99999, which is held at 0xFFFF to fit the 16-bit field. An
+            // empty box does not parse and counts as a parameter error.
+            bool rpmParsed = int.TryParse(textBoxMaxPropRPM.Text, out int maxRPM);
             if (maxRPM >= 0xFFFF)
             {
                 maxRPM = 0xFFFF;
@@ -555,16 +557,17 @@ namespace Demo
             data[11] = (byte)(maxRPM & 0xFF);
             data[12] = (byte)((maxRPM>>8)&0xFF);
 
-            int minRPM = int.Parse(textBoxMinPropRPM.Text);
+            rpmParsed &= int.TryParse(textBoxMinPropRPM.Text, out int minRPM);
             if (minRPM >= 0xFFFF)
             {
                 minRPM = 0xFFFF;
             }
             // Max RPM must be strictly greater than min RPM. When it is not, the save stops here
             // and nothing is sent.
-            if((maxRPM-minRPM) <= 0)
+            if(!rpmParsed || (maxRPM-minRPM) <= 0)
             {
                 MessageBox.Show("Parameter error, please recheck", "ERROR");
+                button_pro_tp_set.Enabled = true;
                 return;
             }
             data[13] = (byte)(minRPM & 0xFF);
@@ -580,6 +583,7 @@ namespace Demo
             if (communicator.Com.IsOpen==false)
             {
                 MessageBox.Show("device not connected", "ERROR");
+                button_pro_tp_set.Enabled = true;
                 return;
             }
             logWrite("Parameter save");
@@ -603,7 +607,7 @@ namespace Demo
                 {
                     TimeSpan consumedTime = DateTime.Now - startTime;
                     MessageBox.Show("Response timeout，write failed! Total time consumption：" + consumedTime.TotalSeconds + " s", "ERROR");
-                    buttonStartUpgrade.Enabled = true;
+                    button_pro_tp_set.Enabled = true;
                 }));
                 return;
             }
@@ -699,9 +703,9 @@ namespace Demo
             byte packet_number = 0;
             byte[] data = new byte[1500];
            
-            // The path must start with a drive letter and end in a file name with an extension.
-            // Empty or relative paths stop the upgrade before any frame is sent.
-            if (pathTextBox.Text == string.Empty||(IsValidFilePath(pathTextBox.Text) == false))
+            // The path must start with a drive letter, end in a file name with an extension and
+            // name a file that exists. Other paths stop the upgrade before any frame is sent.
+            if (pathTextBox.Text == string.Empty||(IsValidFilePath(pathTextBox.Text) == false) || !File.Exists(pathTextBox.Text))
             {
                 BeginInvoke(new Action(() =>
                 {
@@ -718,7 +722,6 @@ namespace Demo
             logWrite("BIN size: " + fileinfo.Length.ToString() + " Bytes");
             long fw_room = fileinfo.Length;
             // Read, save, boot-mode and browse stay disabled until the transfer ends or fails.
-            // Only the success path turns all of them back on.
             BeginInvoke(new Action(() =>
             {
                 button1.Enabled = false;
@@ -742,6 +745,10 @@ namespace Demo
                     TimeSpan consumedTime = DateTime.Now - startTime;
                     MessageBox.Show("Response timeout，download failed! Total time consumption：" + consumedTime.TotalSeconds + " s");
                     buttonStartUpgrade.Enabled = true;
+                    button1.Enabled = true;
+                    button_pro_tp_set.Enabled = true;
+                    button_go_to_bl_mode.Enabled = true;
+                    buttonBrowseFile.Enabled = true;
                 }));
                 fs.Close();
                 upgrade_state = false;
@@ -767,6 +774,10 @@ namespace Demo
                     TimeSpan consumedTime = DateTime.Now - startTime;
                     MessageBox.Show("Response timeout，download failed! Total time consumption：" + consumedTime.TotalSeconds + " s");
                     buttonStartUpgrade.Enabled = true;
+                    button1.Enabled = true;
+                    button_pro_tp_set.Enabled = true;
+                    button_go_to_bl_mode.Enabled = true;
+                    buttonBrowseFile.Enabled = true;
                 }));
                 fs.Close();
                 upgrade_state = false;
@@ -793,6 +804,10 @@ namespace Demo
                     TimeSpan consumedTime = DateTime.Now - startTime;
                     MessageBox.Show("Response timeout，download failed! Total time consumption：" + consumedTime.TotalSeconds + " s");                    
                     buttonStartUpgrade.Enabled = true;
+                    button1.Enabled = true;
+                    button_pro_tp_set.Enabled = true;
+                    button_go_to_bl_mode.Enabled = true;
+                    buttonBrowseFile.Enabled = true;
                 }));
                 fs.Close();
                 upgrade_state = false;
@@ -850,7 +865,7 @@ namespace Demo
                 {
                     toolStripStatusLabel2.Text = progress.ToString() + "%";
                     toolStripProgressBar1.Value = progress;
-                    toolStripStatusLabel5.Text = (packetNumber_total * 240).ToString() + "/" + (fileinfo.Length + fileinfo.Length % 240).ToString();
+                    toolStripStatusLabel5.Text = (packetNumber_total * 240).ToString() + "/" + (fileinfo.Length + (240 - fileinfo.Length % 240) % 240).ToString();
                 }));
                 if (!fw_packet_trans_s.WaitOne(2000))
                 {
@@ -859,6 +874,10 @@ namespace Demo
                         TimeSpan consumedTime = DateTime.Now - startTime;
                         MessageBox.Show("Response timeout，download failed! Total time consumption：" + consumedTime.TotalSeconds + " s");                      
                         buttonStartUpgrade.Enabled = true;
+                        button1.Enabled = true;
+                        button_pro_tp_set.Enabled = true;
+                        button_go_to_bl_mode.Enabled = true;
+                        buttonBrowseFile.Enabled = true;
                     }));
                     fs.Close();
                     upgrade_state = false;
@@ -869,7 +888,7 @@ namespace Demo
             {
                 toolStripStatusLabel2.Text = 100.ToString() + "%";
                 toolStripProgressBar1.Value = 100;
-                toolStripStatusLabel5.Text = (fileinfo.Length + fileinfo.Length % 240).ToString() + "/" + (fileinfo.Length + fileinfo.Length % 240).ToString();
+                toolStripStatusLabel5.Text = (fileinfo.Length + (240 - fileinfo.Length % 240) % 240).ToString() + "/" + (fileinfo.Length + (240 - fileinfo.Length % 240) % 240).ToString();
             }));
             fs.Close();
             data[0] = 0xAA;
@@ -879,7 +898,8 @@ namespace Demo
             data[4] = XorCheck(data, 1, 3);
             communicator.Com.Write(data, 0, 5);
             Communicator_OnRawDataSend(data, 5);
-            if (!fw_tans_finised_s.WaitOne(3000))
+            bool finished = fw_tans_finised_s.WaitOne(3000);
+            if (!finished)
             {
                 MessageBox.Show("Timeout", "ERROR");
             }
@@ -893,7 +913,7 @@ namespace Demo
                 buttonBrowseFile.Enabled = true;
             }));
             upgrade_state = false;
-            logWrite("upgrade finished");
+            logWrite(finished ? "upgrade finished" : "upgrade not confirmed");
         }
         private void buttonBrowseFile_Click(object sender, EventArgs e)
         {
@@ -1023,12 +1043,12 @@ namespace Demo
                                 send_cmd_to_get_is_in_iap();
                                 if (!is_in_boot_s.WaitOne(500))
                                 {
-                                    send_get_dev_vision_cmd();
                                     get_device_infomation.Reset();
+                                    send_get_dev_vision_cmd();
                                     if (!get_device_infomation.WaitOne(500))
                                     {
-                                        send_get_vision_cmd();
                                         get_fw_vision_s.Reset();
+                                        send_get_vision_cmd();
                                         if (get_fw_vision_s.WaitOne(500))
                                         {
                                             send_read_pram_cmd();
@@ -1246,7 +1266,10 @@ namespace Demo
             // InitializeComponent.
             float newx = (this.Width) / x;
             float newy = (this.Height) / y;
+            // setControls focuses each control in turn; the control that had the focus gets it back.
+            Control focused = this.ActiveControl;
             setControls(newx, newy, this);
+            this.ActiveControl = focused;
         }
 
         private void Form1_Resize(object sender, EventArgs e)

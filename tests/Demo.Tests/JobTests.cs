@@ -14,6 +14,9 @@ namespace Demo.Tests
     /// <summary>One test for each job of ../shared/JOBS.md, on both programs where both have it.</summary>
     public class JobTests
     {
+        /// <summary>Files a test makes before its tool starts go to the tools' working folder.</summary>
+        public JobTests() => Environment.CurrentDirectory = Tool.Folder;
+
         [Theory, InlineData("001"), InlineData("002")]
         public void Start_LogsStartUpCreatesFolderSetsDefaultsAndKeepsFourNewestLogs(string program)
         {
@@ -59,6 +62,9 @@ namespace Demo.Tests
                     Assert.Equal("BOOT V1.02", tool.Text("label1BOOT_Ver"));
                     Tool.WaitFor(() => tool.Log().Contains("MCU UID: 10 11 12 13 14 15 16 17 18 19 1A 1B"), "the MCU UID in the log");
                     Assert.Contains("PCB Type: " + T_PcbType.Extended, tool.Log());
+                    // A device-info reply without the full UID still shows its version.
+                    tool.Receive(0xC0, 1, 21, 1, 1, 1, 2, 1, 0x10, 0x11);
+                    tool.WaitForText(tool.Firmware, "1.21");
                 }
             }
         }
@@ -119,6 +125,7 @@ namespace Demo.Tests
                 tool.Click("button_pro_tp_set");
                 Tool.Do(() =>
                 {
+                    tool.Get<ComboBox>("comboBoxMode").SelectedItem = "Freestyle";
                     tool.Get<ComboBox>("comboBoxAcc").SelectedIndex = 0;
                     tool.Get<NumericUpDown>("numericUpDownPoles").Value = 2;
                     tool.Get<ComboBox>("comboBox_ThrottleChannel").SelectedIndex = 0;
@@ -298,6 +305,7 @@ namespace Demo.Tests
             binary.Append(new byte[] { 0xAA, 0xBE, 0x01, 0x01, 0x00, 0xBE });
             Assert.Equal(new byte[] { 0xC0, 0xBE }, frames.Select(d => d.Command));
             Assert.Equal("AA C0 05 02 01 14 D2", frames[0].RawStr.Trim());
+            Assert.Equal("c0,1", frames[0].ToString());
             Assert.NotSame(frames[0], frames[1]);
 
             int id = 0;

@@ -2,6 +2,8 @@ extern alias v002;
 
 using System;
 using System.IO;
+using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using v002::SummitXGOV;
 using Xunit;
@@ -11,6 +13,9 @@ namespace Demo.Tests
     /// <summary>The rules and error paths that the jobs rest on.</summary>
     public class RuleTests
     {
+        /// <summary>Files a test makes before its tool starts go to the tools' working folder.</summary>
+        public RuleTests() => Environment.CurrentDirectory = Tool.Folder;
+
         [Theory, InlineData("001"), InlineData("002")]
         public void Save_RefusesMaxNotAboveMinAndShowsWhatTheDeviceRefuses(string program)
         {
@@ -18,6 +23,9 @@ namespace Demo.Tests
             {
                 Tool.WaitFor(() => Tool.Do(() => tool.Get<ComboBox>("comboBox_ThrottleChannel").SelectedIndex) == 1, "the parameters");
                 Tool.Do(() => tool.Get<TextBox>("textBoxMaxPropRPM").Text = "800");
+                tool.Click("button_pro_tp_set");
+                Assert.Equal("Parameter error, please recheck", Tool.Message());
+                Tool.Do(() => tool.Get<TextBox>("textBoxMaxPropRPM").Text = "");
                 tool.Click("button_pro_tp_set");
                 Assert.Equal("Parameter error, please recheck", Tool.Message());
 
@@ -44,14 +52,26 @@ namespace Demo.Tests
         }
 
         [Theory, InlineData("001"), InlineData("002")]
-        public void Upgrade_RefusesAPathThatIsNotDriveFolderNameExtension(string program)
+        public void Upgrade_RefusesAPathThatIsNotDriveFolderNameExtensionOfAFileAndGivesTheButtonsBackOnTimeout(string program)
         {
             using (var tool = new Tool(program, device: ""))
             {
+                File.WriteAllBytes(@"C:\fw\X_FW_V1.20.bin", new byte[10]);
                 tool.WaitForText(tool.Firmware, "1.20");
-                Tool.Do(() => tool.Get<TextBox>("pathTextBox").Text = Path.GetFullPath("firmware.bin"));
+                foreach (string path in new[] { Path.GetFullPath("firmware.bin"), @"C:\fw\missing.bin" })
+                {
+                    Tool.Do(() => tool.Get<TextBox>("pathTextBox").Text = path);
+                    tool.Click("buttonStartUpgrade");
+                    Assert.Equal("File path error !", Tool.Message());
+                }
+
+                Tool.WaitFor(() => Tool.Do(() => tool.Get<Button>("button_pro_tp_set").Enabled), "the parameters");
+                Tool.Do(() => tool.Get<TextBox>("pathTextBox").Text = @"C:\fw\X_FW_V1.20.bin");
+                tool.PauseDevice(true);
                 tool.Click("buttonStartUpgrade");
-                Assert.Equal("File path error !", Tool.Message());
+                Assert.StartsWith("Response timeout", Tool.Message());
+                Tool.WaitFor(() => Tool.Do(() => new[] { "buttonStartUpgrade", "button1", "button_pro_tp_set", "button_go_to_bl_mode", "buttonBrowseFile" }
+                    .All(button => tool.Get<Button>(button).Enabled)), "the buttons");
             }
         }
 
@@ -65,6 +85,7 @@ namespace Demo.Tests
                 Tool.Do(() => tool.Get<TextBox>("pathTextBox").Text = @"C:\fw\X_FW_V1.60.bin");
                 tool.Click("buttonStartUpgrade");
                 Assert.StartsWith("FW1.53 doesn't support upgrading", Tool.Message());
+                Tool.WaitFor(() => Tool.Do(() => tool.Get<Button>("buttonStartUpgrade").Enabled), "Upgrade to be enabled again");
             }
         }
 
@@ -89,6 +110,9 @@ namespace Demo.Tests
                 Tool.WaitFor(() => Tool.Do(() => tool.Get<ComboBox>("comboBox_ThrottleChannel").SelectedIndex) == 1, "the parameters");
                 if (program == "001")
                     tool.WaitForText(tool.Firmware, "FW Vision:1.20");
+                // A version without a dot is logged and not taken apart.
+                tool.Receive(0xB0, Encoding.ASCII.GetBytes("XGOV_120-A1"));
+                Tool.WaitFor(() => tool.Log().Contains(":120"), "the dotless version in the log");
             }
         }
     }

@@ -97,10 +97,14 @@ namespace Demo.Tests
             WaitFor(() => File.Exists("ports.txt") && File.ReadAllText("ports.txt").Contains("COM7") && File.Exists("COM7"), "the device stand-in");
         }
 
+        /// <summary>Stops or resumes the device stand-in, so that it leaves requests unanswered.</summary>
+        public void PauseDevice(bool pause) => Process.Start("kill", (pause ? "-STOP " : "-CONT ") + device.Id).WaitForExit();
+
         public void StopDevice()
         {
             if (device == null)
                 return;
+            PauseDevice(false);
             Process.Start("kill", "-TERM " + device.Id).WaitForExit();
             device.WaitForExit(5000);
             device = null;
@@ -126,6 +130,16 @@ namespace Demo.Tests
         }
 
         public bool PortOpen => Get<KoboldCom.Communicator>("communicator").Com.IsOpen;
+
+        /// <summary>Hands the form's frame analyzer a reply, as the port hands it what it receives.</summary>
+        public void Receive(byte command, params byte[] payload)
+        {
+            var frame = new List<byte> { 0xAA, command, 0, (byte)payload.Length };
+            frame.AddRange(payload);
+            frame.Add(frame.Skip(1).Aggregate((a, b) => (byte)(a ^ b)));
+            object protocols = Get<KoboldCom.Communicator>("communicator").Analyzers;
+            ((KoboldCom.IAnalyzer)protocols.GetType().GetProperty("ProtocolBinary").GetValue(protocols)).Append(frame.ToArray());
+        }
 
         /// <summary>Hands the form a message as Windows would.</summary>
         public void Send(int msg, int wParam)

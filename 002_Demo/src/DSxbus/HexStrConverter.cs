@@ -16,10 +16,10 @@ namespace DSxbus
             // remaining character must be a hex digit or Convert.ToByte throws.
             hexString = hexString.Replace(" ", "");
             if ((hexString.Length % 2) != 0)
-                hexString += " 0x";
+                hexString = hexString.Insert(hexString.Length - 1, "0");
 
-            // Length / 2 drops any trailing odd character, so an odd-length string loses its last
-            // pair; an empty input returns an empty array.
+            // An odd count of digits gets a 0 before its last digit, so "AA B" gives AA 0B; an
+            // empty input returns an empty array.
             byte[] returnBytes = new byte[hexString.Length / 2];
 
             for (int i = 0; i < returnBytes.Length; i++)

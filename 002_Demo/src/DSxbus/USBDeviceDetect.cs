@@ -281,9 +281,9 @@ namespace DSxbus
             //Loop over every port and check if the hardware ID contains the VID and PID. If so add it to the port list.
             foreach (PORT_INFO p in port_info)
             {
-                // This is a plain substring test on the whole ID, so a PID digit run that happens
-                // to appear elsewhere, such as in the VID, can also match.
-                if (p.hardware_id.Contains(pidS) && p.hardware_id.Contains(vidS))
+                // The IDs are matched with their field names, as in USB\VID_0483&PID_5750, so the
+                // same digits in another field do not match.
+                if (p.hardware_id.Contains("PID_" + pidS) && p.hardware_id.Contains("VID_" + vidS))
                     ports.Add(p.port_name);
             }
             return (string[])ports.ToArray(typeof(string));

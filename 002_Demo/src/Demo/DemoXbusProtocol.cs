@@ -62,7 +62,7 @@ namespace Demo
             if (Raw[0] == 0xAA)
             {
                 // This reads Raw[4], so a frame shorter than five bytes throws here.
-                byte sn = Raw[4];
+                Data.Sn = Raw[4];
             }
 
             // Valid is set for every frame, whatever its header byte.

@@ -248,10 +248,10 @@ namespace Demo
         public static string Search_string(string s, string s1, string s2)  //查找字符串
         {
             // If s1 is not found, i becomes s1.Length - 1 and the search starts from there. If s2
-            // is missing, j is -1 and Substring throws.
+            // is missing, the result is empty.
             Int32 i = s.IndexOf(s1, 0) + s1.Length;
             Int32 j = s.IndexOf(s2, i);
-            return (s.Substring(i, j - i));
+            return j < 0 ? "" : (s.Substring(i, j - i));
         }
 
         void ProtocolBinary_OnDataAnalyzed(ProtocolAnalyzer<DemoDataModel> m)
@@ -319,8 +319,7 @@ namespace Demo
 
 
                             // Expects a payload string such as "..._1.20-...", giving main 1 and
-                            // sub 20. If a marker is missing, Substring throws, because IndexOf
-                            // returned -1.
+                            // sub 20. If a marker is missing, the part reads as 0.
                             int.TryParse(Search_string(str_data, "_", "."), out FW_Main_version);
                             int.TryParse(Search_string(str_data, ".", "-"), out FW_Sub_version);
 
@@ -368,12 +367,12 @@ namespace Demo
                         break;
                     case cmd.read_pram:
                         {
-                            // The read event is set before the length check, so a short reply
-                            // releases the waiter even though no field is applied.
-                            pram_read_s.Set();
+                            // Only a full reply releases the read wait; a short one is dropped and
+                            // the wait times out.
                             int result = m.Raw[4];
                             if (m.Raw.Length >= 19)
                             {
+                                pram_read_s.Set();
                                 int acc_level = m.Raw[4];
 
                                 // The wire stores the spool level as 1..9, with 0 meaning the last
@@ -530,10 +529,9 @@ namespace Demo
 
                             if ((BOOT_main_VER < 100) && (BOOT_sub_VER < 100))
                             {
-                                // The sub version is always printed with a leading "0". Example:
-                                // 1.2 shows as "BOOT V1.02", while 1.12 would show as "BOOT
-                                // V1.012".
-                                IAP_version = "BOOT V" + BOOT_main_VER.ToString() + ".0" + BOOT_sub_VER.ToString();
+                                // The sub version is always printed with two digits. Example: 1.2
+                                // shows as "BOOT V1.02" and 1.12 as "BOOT V1.12".
+                                IAP_version = "BOOT V" + BOOT_main_VER.ToString() + "." + BOOT_sub_VER.ToString("00");
                             }
                         }
 
@@ -559,9 +557,9 @@ namespace Demo
 
                         string uidStr = string.Empty; ;
 
-                        // The UID is 12 bytes starting at index 11, but the guard only ensures 13
-                        // bytes in total. A shorter reply makes Array.Copy throw.
-                        if (m.Raw.Length > 12)
+                        // The UID is 12 bytes starting at index 11, before the check byte. A
+                        // shorter reply logs no UID.
+                        if (m.Raw.Length > 23)
                         {
                             
 
@@ -722,25 +720,26 @@ namespace Demo
             int gear = (int)(numericUpDown_Gear.Value * 100);
             buf[9] = (byte)(gear >> 0);
             buf[10] = (byte)(gear >> 8);
-            // int.Parse throws on an empty box. The key filter allows only digits and backspace,
-            // but the box can still be cleared.
-            int MaxRPM = (int.Parse(textBoxMaxPropRPM.Text));
+            // The key filter allows only digits and backspace, but the box can still be cleared. An
+            // empty box does not parse and counts as a parameter error.
+            bool rpmParsed = int.TryParse(textBoxMaxPropRPM.Text, out int MaxRPM);
             if (MaxRPM >= 65535)
             {
                 MaxRPM = 65535;
             }
             buf[11] = (byte)(MaxRPM >> 0);
             buf[12] = (byte)(MaxRPM >> 8);
-            int MinRPM = (int.Parse(textBoxMinPropRPM.Text));
+            rpmParsed &= int.TryParse(textBoxMinPropRPM.Text, out int MinRPM);
             if (MinRPM >= 65535)
             {
                 MinRPM = 65535;
             }
-            // Max RPM must be strictly greater than min. If it is not, the method returns with the
-            // Save button still disabled.
-            if ((MaxRPM - MinRPM) <= 0)
+            // Max RPM must be strictly greater than min. If it is not, nothing is sent and the Save
+            // button is enabled again.
+            if (!rpmParsed || (MaxRPM - MinRPM) <= 0)
             {
                 MessageBox.Show("Parameter error, please recheck", "ERROR");
+                button_pro_tp_set.Enabled = true;
                 return;
             }
             buf[13] = (byte)(MinRPM >> 0);
@@ -780,6 +779,7 @@ namespace Demo
             if (communicator.Com.IsOpen == false)
             {
                 MessageBox.Show("device not connected", "ERROR");
+                button_pro_tp_set.Enabled = true;
                 return;
             }
             logWrite("Parameter save");
@@ -805,7 +805,7 @@ namespace Demo
                 {
                     var timeDif = DateTime.Now - startdate;
                     MessageBox.Show("Response timeout，write failed! Total time consumption：" + timeDif.TotalSeconds.ToString() + " s", "ERROR");
-                    buttonStartUpgrade.Enabled = true;
+                    button_pro_tp_set.Enabled = true;
                 }));
             }
         }
@@ -930,6 +930,10 @@ namespace Demo
                 
                 upgrade_state = false;
                 MessageBox.Show("FW1.53 doesn't support upgrading the current firmware.\r\nPlease downgrade to FW1.20 before upgrading.\r\nFor questions, please contact support@vendor.example.", "Error");
+                BeginInvoke(new Action(() =>
+                {
+                    buttonStartUpgrade.Enabled = true;
+                }));
                 return;
             }
 
@@ -939,9 +943,9 @@ namespace Demo
             byte cmdseq = 0;
             byte[] buf = new byte[1500];
 
-            // The path must be non-empty and match drive-letter\...name.ext. A UNC or relative
-            // path is rejected before the file is opened.
-            if ((pathTextBox.Text == string.Empty) || (IsValidFilePath(pathTextBox.Text) == false))
+            // The path must be non-empty, match drive-letter\...name.ext and name a file that
+            // exists. A UNC or relative path is rejected before the file is opened.
+            if ((pathTextBox.Text == string.Empty) || (IsValidFilePath(pathTextBox.Text) == false) || !File.Exists(pathTextBox.Text))
             {
                 BeginInvoke(new Action(() =>
                 {
@@ -989,6 +993,10 @@ namespace Demo
                     var timeDif = DateTime.Now - startDate;
                     MessageBox.Show("Response timeout，download failed! Total time consumption：" + timeDif.TotalSeconds.ToString() + " s");
                     buttonStartUpgrade.Enabled = true;
+                    button1.Enabled = true;
+                    button_pro_tp_set.Enabled = true;
+                    button_go_to_bl_mode.Enabled = true;
+                    buttonBrowseFile.Enabled = true;
                 }));
                 fs.Close();
                 upgrade_state = false;
@@ -1016,6 +1024,10 @@ namespace Demo
                     var timeDif = DateTime.Now - startDate;
                     MessageBox.Show("Response timeout，download failed! Total time consumption：" + timeDif.TotalSeconds.ToString() + " s");
                     buttonStartUpgrade.Enabled = true;
+                    button1.Enabled = true;
+                    button_pro_tp_set.Enabled = true;
+                    button_go_to_bl_mode.Enabled = true;
+                    buttonBrowseFile.Enabled = true;
                 }));
                 fs.Close();
                 upgrade_state = false;
@@ -1045,6 +1057,10 @@ namespace Demo
                     var timeDif = DateTime.Now - startDate;
                     MessageBox.Show("Response timeout，download failed! Total time consumption：" + timeDif.TotalSeconds.ToString() + " s");
                     buttonStartUpgrade.Enabled = true;
+                    button1.Enabled = true;
+                    button_pro_tp_set.Enabled = true;
+                    button_go_to_bl_mode.Enabled = true;
+                    buttonBrowseFile.Enabled = true;
                 }));
                 fs.Close();
                 upgrade_state = false;
@@ -1127,6 +1143,10 @@ namespace Demo
                         var timeDif = DateTime.Now - startDate;
                         MessageBox.Show("Response timeout，download failed! Total time consumption：" + timeDif.TotalSeconds.ToString() + " s");
                         buttonStartUpgrade.Enabled = true;
+                        button1.Enabled = true;
+                        button_pro_tp_set.Enabled = true;
+                        button_go_to_bl_mode.Enabled = true;
+                        buttonBrowseFile.Enabled = true;
                     }));
                     fs.Close();
                     upgrade_state = false;
@@ -1151,8 +1171,9 @@ namespace Demo
             communicator.Com.Write(buf, 0, 5);
             Communicator_OnRawDataSend(buf, 5);
             // This MessageBox runs on the worker thread. A timeout here still falls through to
-            // re-enable the buttons and log "upgrade finished".
-            if (!fw_tans_finised_s.WaitOne(3000))
+            // re-enable the buttons, and the log says the upgrade was not confirmed.
+            bool finished = fw_tans_finised_s.WaitOne(3000);
+            if (!finished)
             {
                 MessageBox.Show("Timeout", "ERROR");
             }
@@ -1167,7 +1188,7 @@ namespace Demo
                 buttonBrowseFile.Enabled = true;
             }));
             upgrade_state = false;
-            logWrite("upgrade finished");
+            logWrite(finished ? "upgrade finished" : "upgrade not confirmed");
         }
 
         private void buttonBrowseFile_Click(object sender, EventArgs e)
@@ -1322,17 +1343,17 @@ namespace Demo
                                 }
                                 else
                                 {
+                                    // Reset clears any stale signal before the request, so that only
+                                    // a reply to it releases the wait.
+                                    get_device_infomation.Reset();
                                     send_get_dev_version_cmd();
                                     logWrite("send get dev version cmd");
-                                    // Reset clears any stale signal so that only a reply to this
-                                    // request releases the wait.
-                                    get_device_infomation.Reset();
                                     if (!get_device_infomation.WaitOne(2000))
                                     {
                                         logWrite("get dev version faild");
+                                        get_fw_version_s.Reset();
                                         send_get_version_cmd();
                                         logWrite("send get version cmd");
-                                        get_fw_version_s.Reset();
                                         if (get_fw_version_s.WaitOne(2000))
                                         {
                                             send_read_pram_cmd();
@@ -1552,7 +1573,10 @@ namespace Demo
             // 975 to 1366 wide gives about 1.40.
             float newx = this.Width / x; //根据设计界面的宽度和新的宽度求宽的比例因子         
             float newy = this.Height / y; //根据设计界面的高度和新的高度求高的比例因子
+            // setControls focuses each control in turn; the control that had the focus gets it back.
+            Control focused = this.ActiveControl;
             setControls(newx, newy, this);
+            this.ActiveControl = focused;
         }
 
         private void Form1_Resize(object sender, EventArgs e)

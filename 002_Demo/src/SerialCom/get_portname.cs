@@ -144,9 +144,8 @@ namespace SerialCom
                     port_list[i].name = System.Text.RegularExpressions.Regex.Replace(hardwareInfo[i], @"(.*\()(.*)(\).*)", "$2");
                     int startIndex = hardwareInfo[i].LastIndexOf('(');
 
-                    // Without a '(' startIndex is -1 and Substring throws
-                    // ArgumentOutOfRangeException.
-                    port_list[i].describe = hardwareInfo[i].Substring(0, startIndex);
+                    // Without a '(' the whole name is the description.
+                    port_list[i].describe = startIndex < 0 ? hardwareInfo[i] : hardwareInfo[i].Substring(0, startIndex);
                 }
             }
             return port_list;
@@ -155,13 +154,15 @@ namespace SerialCom
         public static string searchDevicesRegistry()
         {
             ManagementObjectCollection.ManagementObjectEnumerator enumManagemenObjectEnum = null;
+            ManagementObjectCollection collection = null;
             string DeviceList = "";
             ManagementObjectSearcher Search = new ManagementObjectSearcher("root\\CIMV2",
                 "SELECT * FROM WIN32_PnPEntity");
             if (Search == null) return DeviceList;
             try
             {
-                enumManagemenObjectEnum = Search.Get().GetEnumerator();
+                collection = Search.Get();
+                enumManagemenObjectEnum = collection.GetEnumerator();
                 while (enumManagemenObjectEnum.MoveNext())
                 {
                     ManagementObject T = (ManagementObject)enumManagemenObjectEnum.Current;
@@ -179,6 +180,9 @@ namespace SerialCom
             {
                 if (enumManagemenObjectEnum != null)
                     enumManagemenObjectEnum.Dispose();
+                if (collection != null)
+                    collection.Dispose();
+                Search.Dispose();
             }
             return DeviceList;
         }
