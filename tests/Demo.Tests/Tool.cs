@@ -136,7 +136,7 @@ namespace Demo.Tests
         {
             var frame = new List<byte> { 0xAA, command, 0, (byte)payload.Length };
             frame.AddRange(payload);
-            frame.Add(frame.Skip(1).Aggregate((a, b) => (byte)(a ^ b)));
+            frame.Add(v002::Demo.Form1.XorCheck(frame.ToArray(), 1, frame.Count - 1));
             object protocols = Get<KoboldCom.Communicator>("communicator").Analyzers;
             ((KoboldCom.IAnalyzer)protocols.GetType().GetProperty("ProtocolBinary").GetValue(protocols)).Append(frame.ToArray());
         }
