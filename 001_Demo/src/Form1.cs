@@ -444,7 +444,7 @@ namespace Demo
                         {
                             // 0xBE in Raw[4] of this reply marks a rejected save. It releases the
                             // save wait before the message box blocks this thread.
-                            if (m.Raw[4] == 0xBE)
+                            if (m.Raw[4] == (byte)cmd.write_pram)
                             {
                                 pram_set_s.Set();
                                 MessageBox.Show("Parameter error or Throttle Mode error, please recheck", "ERROR");
@@ -532,7 +532,7 @@ namespace Demo
             // then the checksum at index 17 over indexes 1 to 16.
             byte[] data = new byte[50];
             data[0] = 0xAA;
-            data[1] = 0xBE;
+            data[1] = (byte)cmd.write_pram;
             data[2] = packet_number++;
             data[3] = 13;
             data[4] = (byte)(comboBoxAcc.SelectedIndex + 1);
@@ -623,7 +623,7 @@ namespace Demo
             byte packet_number = 0;
             byte[] data = new byte[15];
             data[0] = 0xAA;
-            data[1] = 0xBD;
+            data[1] = (byte)cmd.read_pram;
             data[2] = packet_number++;
             data[3] = 0;
            
@@ -651,7 +651,7 @@ namespace Demo
         {            
             byte[] data = new byte[15];
             data[0] = 0xAA;
-            data[1] = 0xBD;
+            data[1] = (byte)cmd.read_pram;
             data[2] = 0x00;
             data[3] = 0;
 
@@ -670,7 +670,7 @@ namespace Demo
             byte packet_number = 0;
             byte[] data = new byte[100];
             data[0] = 0xAA;
-            data[1] = 0xB0;
+            data[1] = (byte)cmd.get_fw_version;
             data[2] = packet_number++;
             data[3] = 0;
             data[4] = XorCheck(data, 1, 3);            
@@ -682,7 +682,7 @@ namespace Demo
             byte packet_number = 0;
             byte[] data = new byte[10];
             data[0] = 0xAA;
-            data[1] = 0xC0;
+            data[1] = (byte)cmd.get_dev_info;
             data[2] = packet_number++;
             data[3] = 0;
             data[4] = XorCheck(data, 1, 3);          
@@ -731,7 +731,7 @@ namespace Demo
             }));
 
             data[0] = 0xAA;
-            data[1] = 0xB2;
+            data[1] = (byte)cmd.upgrade_req;
             data[2] = packet_number++;
             data[3] = 0;
             
@@ -760,7 +760,7 @@ namespace Demo
             if (communicator.Com.IsOpen)
             {
                 data[0] = 0xAA;
-                data[1] = 0xB3;
+                data[1] = (byte)cmd.is_in_boot_mode;
                 data[2] = packet_number++;
                 data[3] = 0;
                 data[4] = XorCheck(data, 1, 3);
@@ -784,7 +784,7 @@ namespace Demo
                 return;
             }           
             data[0] = 0xAA;
-            data[1] = 0xB4;
+            data[1] = (byte)cmd.file_infomation_trans;
             data[2] = packet_number++;
             data[3] = 8;
             // The file length is sent as 8 bytes, least significant first. For example, 1000 bytes
@@ -841,7 +841,7 @@ namespace Demo
                 // Data frame layout: 0xAA, 0xB5, sequence, length 241, the packet counter, then
                 // 240 payload bytes. The checksum at index 245 covers indexes 1 through 244.
                 data[0] = 0xAA;
-                data[1] = 0xB5;
+                data[1] = (byte)cmd.fw_packet_trans;
                 data[2] = packet_number++;
                 data[3] = 241;
                 data[4] = (byte)packetNumber;
@@ -892,7 +892,7 @@ namespace Demo
             }));
             fs.Close();
             data[0] = 0xAA;
-            data[1] = 0xB6;
+            data[1] = (byte)cmd.fw_tans_finised;
             data[2] = packet_number++;
             data[3] = 0;
             data[4] = XorCheck(data, 1, 3);
@@ -1282,7 +1282,7 @@ namespace Demo
             byte[] data = new byte[5];
             byte packet_number = 0;
             data[0] = 0xAA;
-            data[1] = 0xC1;
+            data[1] = (byte)cmd.goto_to_bl_mode;
             // The sequence byte is always 0 here because the counter is local to this method.
             data[2] = packet_number++;
             data[3] = 0;
@@ -1301,7 +1301,7 @@ namespace Demo
             byte[] data = new byte[5];
             byte packet_number = 0;
             data[0] = 0xAA;
-            data[1] = 0xB3;
+            data[1] = (byte)cmd.is_in_boot_mode;
             data[2] = packet_number++;
             data[3] = 0;
             data[4] = XorCheck(data, 1, 3);

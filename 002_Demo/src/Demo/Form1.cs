@@ -611,7 +611,7 @@ namespace Demo
 
                         // The 0xbe in UN_DO is the save command code echoed back as rejected.
                         // Setting pram_set_s keeps the save from also reporting a timeout.
-                        if (m.Raw[4] == 0xbe)
+                        if (m.Raw[4] == (byte)cmd.write_pram)
                         {
                             pram_set_s.Set();
                             MessageBox.Show("Parameter error or Throttle Mode error, please recheck", "ERROR");
@@ -698,7 +698,7 @@ namespace Demo
             // run through the length of bytes
             byte[] buf = new byte[50];
             buf[0] = 0xAA;
-            buf[1] = 0xBE;
+            buf[1] = (byte)cmd.write_pram;
             buf[2] = cmdseq++;
             // The save frame carries 15 payload bytes (indexes 4..18). The XOR over bytes 1..18
             // goes into index 19, and 20 bytes are sent.
@@ -820,7 +820,7 @@ namespace Demo
             byte cmdseq = 0;
             byte[] buf = new byte[15];
             buf[0] = 0xAA;
-            buf[1] = 0xBD;
+            buf[1] = (byte)cmd.read_pram;
             buf[2] = cmdseq++;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
@@ -846,7 +846,7 @@ namespace Demo
         {
             byte[] buf = new byte[15];
             buf[0] = 0xAA;
-            buf[1] = 0xBD;
+            buf[1] = (byte)cmd.read_pram;
             buf[2] = 0;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
@@ -867,7 +867,7 @@ namespace Demo
 
             byte[] buf = new byte[100];
             buf[0] = 0xAA;
-            buf[1] = 0xB1;
+            buf[1] = (byte)cmd.get_iap_version;
             buf[2] = cmdseq++;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
@@ -884,7 +884,7 @@ namespace Demo
 
             byte[] buf = new byte[100];
             buf[0] = 0xAA;
-            buf[1] = 0xB0;
+            buf[1] = (byte)cmd.get_fw_version;
             buf[2] = cmdseq++;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
@@ -901,7 +901,7 @@ namespace Demo
             byte[] buf = new byte[10];
 
             buf[0] = 0xAA;
-            buf[1] = 0xC0;
+            buf[1] = (byte)cmd.get_dev_info;
             buf[2] = cmdseq++;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
@@ -980,7 +980,7 @@ namespace Demo
 
 
             buf[0] = 0xAA;
-            buf[1] = 0xB2; //cmd
+            buf[1] = (byte)cmd.upgrade_req;
             buf[2] = cmdseq++;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
@@ -1010,7 +1010,7 @@ namespace Demo
             if (communicator.Com.IsOpen == true)
             {
                 buf[0] = 0xAA;
-                buf[1] = 0xB3; //cmd
+                buf[1] = (byte)cmd.is_in_boot_mode;
                 buf[2] = cmdseq++;
                 buf[3] = 0; //data
                 buf[4] = XorCheck(buf, 1, 3);
@@ -1034,7 +1034,7 @@ namespace Demo
                 return;
             }
             buf[0] = 0xAA;
-            buf[1] = 0xB4; //cmd
+            buf[1] = (byte)cmd.file_infomation_trans;
             buf[2] = cmdseq++;
             buf[3] = 8; //data
             // The file length is sent little-endian in 8 bytes. Example: 1000 bytes gives E8 03 00
@@ -1094,7 +1094,7 @@ namespace Demo
                     packetNumber = packetNumber - 0xff - 1;
 
                 buf[0] = 0xAA;
-                buf[1] = 0xB5; //cmd
+                buf[1] = (byte)cmd.fw_packet_trans;
                 buf[2] = cmdseq++;
                 buf[3] = 240 + 1; //data
                 buf[4] = (byte)packetNumber;
@@ -1164,7 +1164,7 @@ namespace Demo
             fs.Close();
 
             buf[0] = 0xAA;
-            buf[1] = 0xB6; //cmd
+            buf[1] = (byte)cmd.fw_tans_finised;
             buf[2] = cmdseq++;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
@@ -1592,7 +1592,7 @@ namespace Demo
             byte[] buf = new byte[5];
             byte cmdseq = 0;
             buf[0] = 0xAA;
-            buf[1] = 0xc1;
+            buf[1] = (byte)cmd.goto_to_bl_mode;
             buf[2] = cmdseq++;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
@@ -1614,7 +1614,7 @@ namespace Demo
             byte cmdseq = 0;
 
             buf[0] = 0xAA;
-            buf[1] = 0xB3;
+            buf[1] = (byte)cmd.is_in_boot_mode;
             buf[2] = cmdseq++;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
@@ -1629,7 +1629,7 @@ namespace Demo
 
 
             buf[0] = 0xAA;
-            buf[1] = 0xB1;
+            buf[1] = (byte)cmd.get_iap_version;
             buf[2] = cmdseq++;
             buf[3] = 0; //data
             buf[4] = XorCheck(buf, 1, 3);
