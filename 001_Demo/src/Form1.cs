@@ -505,24 +505,24 @@ namespace Demo
             // list, so value 1 is never chosen from here. Any unknown text becomes 0xFF.
             if (comboBoxMode.SelectedItem.ToString() == "F3A/IMAC")
             {
-                moed = 0x00;
+                moed = (byte)ThrottleMode.F3A_imac;
             }
             else if (comboBoxMode.SelectedItem.ToString() == "F3A w/GOV")
             {
-                moed = 0x01;
+                moed = (byte)ThrottleMode.F3A_x_GOV;
             }
             else if (comboBoxMode.SelectedItem.ToString() == "Freestyle")
             {
-                moed = 0x02;
+                moed = (byte)ThrottleMode.FREESTYLE;
             }
             else if (comboBoxMode.SelectedItem.ToString() == "Glider")
             {
-                moed = 0x03;
+                moed = (byte)ThrottleMode.GILDER;
             }
             else
             if (comboBoxMode.SelectedItem.ToString() == "By User")
             {
-                moed = 0x04;
+                moed = (byte)ThrottleMode.BY_USER;
             }
             else
             {
@@ -1112,24 +1112,24 @@ namespace Demo
             byte moed;
             if (comboBoxMode.SelectedItem.ToString() == "F3A/IMAC")
             {
-                moed = 0x00;
+                moed = (byte)ThrottleMode.F3A_imac;
             }
             else if (comboBoxMode.SelectedItem.ToString() == "F3A w/GOV")
             {
-                moed = 0x01;
+                moed = (byte)ThrottleMode.F3A_x_GOV;
             }
             else if (comboBoxMode.SelectedItem.ToString() == "Freestyle")
             {
-                moed = 0x02;
+                moed = (byte)ThrottleMode.FREESTYLE;
             }
             else if (comboBoxMode.SelectedItem.ToString() == "Glider")
             {
-                moed = 0x03;
+                moed = (byte)ThrottleMode.GILDER;
             }
             else
             if (comboBoxMode.SelectedItem.ToString() == "By User")
             {
-                moed = 0x04;
+                moed = (byte)ThrottleMode.BY_USER;
             }
             else
             {
@@ -1137,26 +1137,26 @@ namespace Demo
             }
             // Every preset mode locks acc and dec to fixed indexes. "By User" unlocks them and
             // starts both at index 2, which is level 3.
-            if (moed != (int)ProtocolMode.BY_USER)
+            if (moed != (int)ThrottleMode.BY_USER)
             {
                 comboBoxAcc.Enabled = false;
                 comboBoxDec.Enabled = false;
-                if (moed == (int)ProtocolMode.F3A_imac)
+                if (moed == (int)ThrottleMode.F3A_imac)
                 {
                     comboBoxAcc.SelectedIndex = 2;
                     comboBoxDec.SelectedIndex = 6;
                 }
-                else if (moed == (int)ProtocolMode.F3A_x_GOV)
+                else if (moed == (int)ThrottleMode.F3A_x_GOV)
                 {
                     comboBoxAcc.SelectedIndex = 2;
                     comboBoxDec.SelectedIndex = 6;
                 }
-                else if (moed == (int)ProtocolMode.FREESTYLE)
+                else if (moed == (int)ThrottleMode.FREESTYLE)
                 {
                     comboBoxAcc.SelectedIndex = 5;
                     comboBoxDec.SelectedIndex = 4;
                 }
-                else if (moed == (int)ProtocolMode.GILDER)
+                else if (moed == (int)ThrottleMode.GILDER)
                 {
                     comboBoxAcc.SelectedIndex = 5;
                     comboBoxDec.SelectedIndex = 8;
@@ -1171,7 +1171,7 @@ namespace Demo
             }
             // The governor fields are disabled for every mode except the governor mode. Nothing in
             // this method enables them again.
-            if (moed != (int)ProtocolMode.F3A_x_GOV)
+            if (moed != (int)ThrottleMode.F3A_x_GOV)
             {
 
                 textBoxMaxPropRPM.Enabled = false;
@@ -1310,7 +1310,7 @@ namespace Demo
         }
     }
 
-    public enum ProtocolMode
+    public enum ThrottleMode
     {
         F3A_imac = 0,
         F3A_x_GOV = 1,
