@@ -46,11 +46,10 @@ namespace Demo
         
         private Mutex mutex = new Mutex();
         private ConcurrentQueue<string> logMessageQueue = new ConcurrentQueue<string>();
-        private bool com_connected_state; 
         SerialPortSetting sps = new SerialPortSetting();
         int USB_PID = 0x5740;
         int USB_VID = 0x483;
-        private bool com_connected_sate;
+        private bool com_connected_state;
         private readonly float x;
         private readonly float y;
         string cdc_com_port ="";
@@ -138,8 +137,6 @@ namespace Demo
             {
                 Directory.CreateDirectory("log");
             }
-            String fileRootPath = "log/com" + nowDate + ".log";
-
             // Cleanup runs once per start, before this run's first line is written. With 4 kept,
             // at most four dated log files remain.
             DeleteOldLogs("log/", 4);
@@ -154,7 +151,7 @@ namespace Demo
                 {
                     string log = null;
                     logMessageQueue.TryDequeue(out log);
-                    using (FileStream fs = new FileStream(fileRootPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+                    using (FileStream fs = new FileStream(logFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                     {
                         using (System.IO.StreamWriter file = new System.IO.StreamWriter(fs))
                         {
@@ -294,7 +291,6 @@ namespace Demo
                         break;
                     case cmd.read_pram:                        
                         {
-                            int error = m.Raw[4];
                             int acc_level, dec_level, moed, pols, thr_chanle;
                             decimal gear;
                             int MaxPropRPM, MinPropRPM, GovPgain, GovIgain;
@@ -381,7 +377,7 @@ namespace Demo
                             // device. The status is reset and the info wait is not released.
                             if ((m.Raw[3] == 0)||(m.Raw[3] == 1))
                             {
-                                com_connected_sate = false;
+                                com_connected_state = false;
                                 BeginInvoke(new Action(() =>
                                 {
                                     toolStripStatusLabel4.BackColor = Color.LightGray;
@@ -430,7 +426,7 @@ namespace Demo
                         {
                             MessageBox.Show(ex.Message);
                         }
-                        com_connected_sate = false;
+                        com_connected_state = false;
                         BeginInvoke(new Action(() =>
                         {
                             toolStripStatusLabel4.BackColor = Color.LightGray;
@@ -574,10 +570,8 @@ namespace Demo
             data[14] = (byte)((minRPM >> 8) & 0xFF);
 
 
-            gear_temp = (int)numericUpDownGovPGain.Value;
-            data[15] = (byte)(gear_temp & 0xFF);
-            gear_temp = (int)numericUpDownGovIGain.Value;
-            data[16] = (byte)(gear_temp & 0xFF);
+            data[15] = (byte)numericUpDownGovPGain.Value;
+            data[16] = (byte)numericUpDownGovIGain.Value;
 
             data[17] = XorCheck(data, 1, 16);
             if (communicator.Com.IsOpen==false)
@@ -666,7 +660,6 @@ namespace Demo
         }       
         private void send_get_vision_cmd()
         {
-            DateTime startTime = DateTime.Now;
             byte packet_number = 0;
             byte[] data = new byte[100];
             data[0] = 0xAA;
@@ -709,7 +702,6 @@ namespace Demo
             {
                 BeginInvoke(new Action(() =>
                 {
-                    TimeSpan consumedTime = DateTime.Now - startTime;
                     MessageBox.Show("File path error !", "Error");
                     buttonStartUpgrade.Enabled = true;
                 }));
@@ -905,7 +897,6 @@ namespace Demo
             }
             BeginInvoke(new Action(() =>
             {
-                TimeSpan consumedTime = DateTime.Now - startTime;
                 buttonStartUpgrade.Enabled = true;
                 button1.Enabled = true;
                 button_pro_tp_set.Enabled = true;
@@ -921,7 +912,7 @@ namespace Demo
             openFileDialog.Filter = "BIN File(*.bin)|*.bin|ALL File|*.*";
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
-                pathTextBox.Text = openFileDialog.FileName.ToString();
+                pathTextBox.Text = openFileDialog.FileName;
                 FileInfo fileinfo = new FileInfo(pathTextBox.Text);
                 toolStripStatusLabel5.Text = "0/" + fileinfo.Length.ToString() + " B";
             }
@@ -987,9 +978,8 @@ namespace Demo
         private void usb_dect()
         {
             cdc_com_port = "";
-            cdc_com_port_list = null;
             // Only the first port that matches the PID/VID is used.
-            cdc_com_port_list = (DSxbus.USBDeviceDetect.GetCOMFromPIDVID(USB_PID, USB_VID));
+            cdc_com_port_list = DSxbus.USBDeviceDetect.GetCOMFromPIDVID(USB_PID, USB_VID);
             if (cdc_com_port_list.Length != 0)
             {
                 foreach (string s in cdc_com_port_list)
@@ -1011,7 +1001,7 @@ namespace Demo
                 {
                     MessageBox.Show(ex.Message);
                 }               
-                com_connected_sate = false; 
+                com_connected_state = false; 
                 logWrite("Disconnected: ");
                 BeginInvoke(new Action(() =>
                 {
@@ -1025,7 +1015,7 @@ namespace Demo
             
             // A connect is tried only when the port is not marked connected or is not open, so
             // repeated device-change messages do not reopen a live port.
-            if ((com_connected_sate == false)||(communicator.Com.IsOpen==false))
+            if ((com_connected_state == false)||(communicator.Com.IsOpen==false))
             {
                 if (cdc_com_port.Contains("COM"))
                 {
@@ -1060,7 +1050,7 @@ namespace Demo
                                     }                                    
                                 }
                             }
-                            com_connected_sate = true;
+                            com_connected_state = true;
                             BeginInvoke(new Action(() =>
                             {
                                 toolStripStatusLabel4.BackColor = Color.LightGreen;

@@ -59,9 +59,8 @@ namespace Demo
         int USB_VID = 0x483;
 
         string[] cdc_com_port_list;
-        bool com_connected_state = false;
         string cdc_com_port = "";
-        bool com_connected_sate = false;
+        bool com_connected_state = false;
 
         readonly float x;
         readonly float y;
@@ -155,7 +154,6 @@ namespace Demo
 
             // The file name uses the date captured at startup, so a session running past midnight
             // keeps writing to the first day's file.
-            string log_file = "log/com" + nowDate + ".log";
             DeleteOldLogs("log/", 4);
 
             string now_date = Date_now();
@@ -168,7 +166,7 @@ namespace Demo
                 {
                     string messageContent = null;
                     logMessageQueue.TryDequeue(out messageContent);
-                    using (FileStream fs = new FileStream(log_file, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+                    using (FileStream fs = new FileStream(logFilePath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                     {
                         using (StreamWriter sw = new StreamWriter(fs))
                         {
@@ -256,25 +254,12 @@ namespace Demo
 
         void ProtocolBinary_OnDataAnalyzed(ProtocolAnalyzer<DemoDataModel> m)
         {
-            if (m.Raw.Length > 8)
-            {
-                if (m.Raw[0] == 0xaa)
-                {
-                    // m.Raw[3] is the payload length byte in every frame. This early check only
-                    // reads it into a local and does nothing with it.
-                    if (m.Raw[1] == 1 || m.Raw[1] == 2 || m.Raw[1] == 3 || m.Raw[1] == 4)
-                    {
-                        int Length = m.Raw[3];
-                    }
-                }
-            }
             // Only frames the analyzer marks valid are dispatched. Byte 1 is the command, byte 3
             // the payload length and byte 4 the first payload byte, which for most commands is a
             // status where 0 means success.
             if (m.Valid == true)
             {
-                cmd cmd;
-                cmd = (cmd)m.Raw[1];
+                cmd cmd = (cmd)m.Raw[1];
                 switch (cmd)
                 {
                     case cmd.read_dev_sn:
@@ -302,7 +287,6 @@ namespace Demo
                                 break;
                             }
                             get_fw_version_s.Set();
-                            byte[] ch = new byte[Length];
                             string str_data = System.Text.Encoding.ASCII.GetString(m.Raw, 4, Length);
                             byte[] str_data1 = new byte[(Length - 5 - 3)];
                             if (Length > 10)
@@ -369,7 +353,6 @@ namespace Demo
                         {
                             // Only a full reply releases the read wait; a short one is dropped and
                             // the wait times out.
-                            int result = m.Raw[4];
                             if (m.Raw.Length >= 19)
                             {
                                 pram_read_s.Set();
@@ -497,7 +480,7 @@ namespace Demo
                         // set, so the caller's wait times out.
                         if ((m.Raw[3] == 0) || (m.Raw[3] == 1))
                         {
-                            com_connected_sate = false;
+                            com_connected_state = false;
                             BeginInvoke(new Action(() =>
                             {
                                 label_connected.BackColor = Color.LightGray;
@@ -511,8 +494,8 @@ namespace Demo
                         FW_Main_version = m.Raw[4];
                         FW_Sub_version = m.Raw[5];
 
-                        var temp1 = m.Raw[6];
-                        var temp2 = m.Raw[7];
+                        var DEV_Type = m.Raw[6];
+                        var HD_version = m.Raw[7];
 
                         string IAP_version = string.Empty;
 
@@ -546,16 +529,16 @@ namespace Demo
 
 
 
-                        if (temp1 == 1)
+                        if (DEV_Type == 1)
                         {
                             logWrite("DEV_Type:  SMT X GOV");
                         }
-                        else if (temp1 == 2)
+                        else if (DEV_Type == 2)
                         {
                             logWrite("DEV_Type:  SMT X GOV EXT");
                         }
 
-                        string uidStr = string.Empty; ;
+                        string uidStr = string.Empty;
 
                         // The UID is 12 bytes starting at index 11, before the check byte. A
                         // shorter reply logs no UID.
@@ -574,8 +557,8 @@ namespace Demo
 
                     
 
-                        logWrite("HD_version: " + temp2.ToString());
-                        logWrite("IAP_version: " + IAP_version.ToString());
+                        logWrite("HD_version: " + HD_version.ToString());
+                        logWrite("IAP_version: " + IAP_version);
 
                         logWrite(pcbType);
 
@@ -596,7 +579,7 @@ namespace Demo
                         {
                             MessageBox.Show(ex.Message);
                         }
-                        com_connected_sate = false;
+                        com_connected_state = false;
                         BeginInvoke(new Action(() =>
                         {
                             label_connected.BackColor = Color.LightGray;
@@ -744,36 +727,34 @@ namespace Demo
             }
             buf[13] = (byte)(MinRPM >> 0);
             buf[14] = (byte)(MinRPM >> 8);
-            gear = (int)(numericUpDownGovPGain.Value);
-            buf[15] = (byte)(gear >> 0);
-            gear = (int)(numericUpDownGovIGain.Value);
-            buf[16] = (byte)(gear >> 0);
+            buf[15] = (byte)numericUpDownGovPGain.Value;
+            buf[16] = (byte)numericUpDownGovIGain.Value;
 
 
             if (comboBox_Serial_Pro_Type.SelectedItem.ToString() == "CRSF")
             {
-                buf[17] = (byte)(1);
+                buf[17] = 1;
             }
             else if (comboBox_Serial_Pro_Type.SelectedItem.ToString() == "S.Port")
             {
-                buf[17] = (byte)(2);
+                buf[17] = 2;
             }
             else if (comboBox_Serial_Pro_Type.SelectedItem.ToString() == "KISS")
             {
-                buf[17] = (byte)(3);
+                buf[17] = 3;
             }
             else
             {
-                buf[17] = (byte)(0);
+                buf[17] = 0;
             }
 
             if (checkBox_propeller_RPM.Checked == true)
             {
-                buf[18] = (byte)(1);
+                buf[18] = 1;
             }
             else
             {
-                buf[18] = (byte)(0);
+                buf[18] = 0;
             }
             buf[19] = XorCheck(buf, 1, 18);
             if (communicator.Com.IsOpen == false)
@@ -861,8 +842,6 @@ namespace Demo
 
         private void send_get_IAP_version_cmd()
         {
-            var startDate = DateTime.Now;
-
             byte cmdseq = 0;
 
             byte[] buf = new byte[100];
@@ -878,8 +857,6 @@ namespace Demo
 
         private void send_get_version_cmd()
         {
-            var startDate = DateTime.Now;
-
             byte cmdseq = 0;
 
             byte[] buf = new byte[100];
@@ -949,7 +926,6 @@ namespace Demo
             {
                 BeginInvoke(new Action(() =>
                 {
-                    var timeDif = DateTime.Now - startDate;
                     MessageBox.Show("File path error !", "Error");
                     buttonStartUpgrade.Enabled = true;
                 }));
@@ -961,12 +937,6 @@ namespace Demo
             FileInfo fileinfo = new FileInfo(pathTextBox.Text);
             logWrite("BIN filepath: " + pathTextBox.Text);
             logWrite("BIN size: " + fileinfo.Length +" Bytes");
-            // Pads the image up to a whole number of 240-byte packets, but a size that is already
-            // a multiple of 240 still gets a full 240 extra bytes. Example: 1000 bytes gives 200
-            // padding and a total of 1200, while 960 bytes gives 240 padding and 1200.
-            int buf1_bytes_num = (int)(240 - (fileinfo.Length % 240));
-            int upgrade_file_total_num = (int)fileinfo.Length + buf1_bytes_num;
-
             
 
             BeginInvoke(new Action(() =>
@@ -1046,7 +1016,6 @@ namespace Demo
             buf[4 + 8] = XorCheck(buf, 1, 3 + 8);
             communicator.Com.Write(buf, 0, 4 + 8 + 1);
             Communicator_OnRawDataSend(buf, 4 + 8 + 1);
-            var text_3 = HexStrConverter.nByteToHexStr(buf, 4 + 8 + 1);
 
             // This reply gets 8 s instead of the usual 3 s, which fits the device doing slower
             // work once it has the file size.
@@ -1098,19 +1067,15 @@ namespace Demo
                 buf[2] = cmdseq++;
                 buf[3] = 240 + 1; //data
                 buf[4] = (byte)packetNumber;
-                // packetsum is added up but never sent; only the XOR byte goes on the wire.
-                byte packetsum = 0;
                 for (int i = 0; i < 240; i++)
                 {
                     buf[4 + 1 + i] = file_buf[i];
-                    packetsum += file_buf[i];
                 }
                 // The XOR covers bytes 1 through 244 (command, sequence, length, packet number and
                 // 240 data bytes), so the check byte is at index 245 and the frame is 246 bytes
                 // long.
                 buf[4 + 240 + 1] = XorCheck(buf, 1, 3 + 240 + 1);
                 communicator.Com.Write(buf, 0, 4 + 1 + 240 + 1);
-                var text_2 = HexStrConverter.nByteToHexStr(buf, 4 + 1 + 240 + 1);
                 Communicator_OnRawDataSend(buf, 4 + 1 + 240 + 1);
                 // The percentage is measured against (length / 240) + 1 packets, so an exact
                 // multiple of 240 never reaches 100 here. Example: 960 bytes gives 4 packets
@@ -1126,7 +1091,7 @@ namespace Demo
                 {
                     label1_process_persent.Text = progress.ToString() + "%";    //  更新ui界面
                     progressBar_iap.Value = progress;
-                    tran_byet_num = (int)(packetNumber_total * 240);
+                    tran_byet_num = packetNumber_total * 240;
                     if (tran_byet_num > fileinfo.Length)
                     {
                         tran_byet_num = (int)(fileinfo.Length);
@@ -1180,7 +1145,6 @@ namespace Demo
 
             Invoke(new Action(() =>
             {
-                var timeDif = DateTime.Now - startDate;
                 buttonStartUpgrade.Enabled = true;
                 button1.Enabled = true;
                 button_pro_tp_set.Enabled = true;
@@ -1202,7 +1166,7 @@ namespace Demo
             //判断选择完内容后，点击的确实是对话框的确认按钮，而不是取消或其他关闭方式       
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
-                pathTextBox.Text = openFileDialog1.FileName.ToString();
+                pathTextBox.Text = openFileDialog1.FileName;
                 FileInfo fileinfo = new FileInfo(pathTextBox.Text);
                 BeginInvoke(new Action(() =>
                 {
@@ -1280,7 +1244,6 @@ namespace Demo
         void usb_dect()
         {
             cdc_com_port = string.Empty;
-            cdc_com_port_list = null;
 
             cdc_com_port_list = USBDeviceDetect.GetCOMFromPIDVID(this.USB_PID, this.USB_VID);
 
@@ -1306,7 +1269,7 @@ namespace Demo
                 {
                     MessageBox.Show(ex.Message);
                 }
-                com_connected_sate = false;
+                com_connected_state = false;
                 logWrite("Disconnected: ");
                 BeginInvoke(new Action(() =>
                 {
@@ -1324,7 +1287,7 @@ namespace Demo
             // Device probe order: first ask whether the device is in boot mode. If it answers,
             // only device info is requested. If not, the device-info request is tried, then the
             // legacy version request, and parameters are read after whichever succeeds.
-            if ((com_connected_sate == false) || (communicator.Com.IsOpen == false))  //串口还没有配置，第一次配置
+            if ((com_connected_state == false) || (communicator.Com.IsOpen == false))  //串口还没有配置，第一次配置
             {
                 if (cdc_com_port.Contains("COM"))
                 {
@@ -1367,7 +1330,7 @@ namespace Demo
                                     }
                                 }
                             }
-                            com_connected_sate = true;
+                            com_connected_state = true;
                             BeginInvoke(new Action(() =>
                             {
                                 label_connected.BackColor = Color.LightGreen;
