@@ -145,10 +145,7 @@ namespace DSxbus
 
             for (int i = 0; i < serPortGuids.Length; i++)
             {
-                // The -1 seed is overwritten at once; only the returned handle is compared against
-                // INVALID_HANDLE_VALUE.
-                IntPtr hdevInfo = new IntPtr(INVALID_HANDLE_VALUE);
-                hdevInfo = SetupDiGetClassDevs(ref serPortGuids[i], 0, IntPtr.Zero, devFlagsmsk[i]);
+                IntPtr hdevInfo = SetupDiGetClassDevs(ref serPortGuids[i], 0, IntPtr.Zero, devFlagsmsk[i]);
                 if (hdevInfo == (IntPtr)INVALID_HANDLE_VALUE)
                 {
                     // A failed lookup for any class stops the whole scan and returns only the
@@ -178,7 +175,7 @@ namespace DSxbus
                     {
                         // Parallel ports also carry a PortName value, so names containing "LPT"
                         // are skipped.
-                        if (portName.ToString().Contains("LPT") == true)            // remove LPT mark
+                        if (portName.Contains("LPT"))            // remove LPT mark
                         {
                             continue;
                         }
@@ -196,13 +193,13 @@ namespace DSxbus
                                 // The buffer is 256 bytes, so at most 128 UTF-16 characters; a
                                 // failed read leaves a zeroed buffer that decodes to an empty
                                 // string.
-                                if (!SetupDiGetDeviceRegistryPropertyW(hdevInfo, ref devInfo, SPDRP_FRIENDLYNAME, ref proterty, desc, 0x100, IntPtr.Zero))
+                                if (!SetupDiGetDeviceRegistryPropertyW(hdevInfo, ref devInfo, SPDRP_FRIENDLYNAME, ref proterty, desc, MAX_DEV_LEN, IntPtr.Zero))
                                 {
                                     desc = new byte[MAX_DEV_LEN];
                                 }
 
                                 byte[] desc1 = new byte[MAX_DEV_LEN];
-                                if (!SetupDiGetDeviceRegistryPropertyW(hdevInfo, ref devInfo, SPDRP_DEVICEDESC, ref proterty, desc1, 0x100, IntPtr.Zero))
+                                if (!SetupDiGetDeviceRegistryPropertyW(hdevInfo, ref devInfo, SPDRP_DEVICEDESC, ref proterty, desc1, MAX_DEV_LEN, IntPtr.Zero))
                                 {
                                     desc1 = new byte[MAX_DEV_LEN];
                                 }
@@ -210,7 +207,7 @@ namespace DSxbus
                                 byte[] hid = new byte[MAX_DEV_LEN];
                                 // HardwareID is a multi-string; only the first entry before the
                                 // first '\0' is kept.
-                                if (!SetupDiGetDeviceRegistryPropertyW(hdevInfo, ref devInfo, SPDRP_HARDWAREID, ref proterty, hid, 0x100, IntPtr.Zero))
+                                if (!SetupDiGetDeviceRegistryPropertyW(hdevInfo, ref devInfo, SPDRP_HARDWAREID, ref proterty, hid, MAX_DEV_LEN, IntPtr.Zero))
                                 {
                                     hid = new byte[MAX_DEV_LEN];
                                 }

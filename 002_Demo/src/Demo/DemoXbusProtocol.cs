@@ -51,9 +51,6 @@ namespace Demo
         /// </summary>
         public override void Analyze()
         {
-            int start = Mask.Length;
-            int datalen = LenLength;
-
             // Byte 1, right after the one-byte 0xAA header, holds the command.
             Data.Command = Raw[1];
 

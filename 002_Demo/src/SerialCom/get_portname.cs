@@ -91,7 +91,6 @@ namespace SerialCom
                             strs.Add(hardInfo.Properties[propKey].Value.ToString());
                         }
                     }
-                    searcher.Dispose();
                 }
 
                 return strs.ToArray();
