@@ -19,14 +19,14 @@ namespace Demo
         private const int WM_DEVICECHANGE = 0x0219;
         private const int DBT_DEVICEARRIVAL = 0x8000;
         private const int DBT_DEVICEREMOVECOMPLETE = 0x8004;
-        private byte FW_Main_vision;
-        private byte FW_Sub_vision;
+        private byte FW_Main_version;
+        private byte FW_Sub_version;
         private bool upgrade_state;
         private string[] cdc_com_port_list;
         private readonly Communicator communicator = new Communicator(new KoboldCom.SerialPort(), new MyProtocols());
         private string xml_path = "paraConfig.xml";
         private XmlDocument xmldoc = new XmlDocument();
-        public AutoResetEvent get_fw_vision_s = new AutoResetEvent(false);
+        public AutoResetEvent get_fw_version_s = new AutoResetEvent(false);
         public AutoResetEvent upgrade_req_s = new AutoResetEvent(false);
         public AutoResetEvent is_in_boot_s = new AutoResetEvent(false);
         public AutoResetEvent file_infomation_trans_s = new AutoResetEvent(false);
@@ -34,7 +34,7 @@ namespace Demo
         public AutoResetEvent fw_tans_finised_s = new AutoResetEvent(false);
         public AutoResetEvent pram_set_s = new AutoResetEvent(false);
         public AutoResetEvent pram_read_s = new AutoResetEvent(false);
-        public AutoResetEvent get_vision_s = new AutoResetEvent(false);
+        public AutoResetEvent get_version_s = new AutoResetEvent(false);
         public AutoResetEvent goto_to_bl_mode = new AutoResetEvent(false);
         public AutoResetEvent get_device_infomation = new AutoResetEvent(false);
         /// <summary>
@@ -229,27 +229,27 @@ namespace Demo
                                logWrite("get_fw_vision error");
                                return;
                             }
-                            get_fw_vision_s.Set();
-                            byte[] vision = new byte[len - 5 - 3];
+                            get_fw_version_s.Set();
+                            byte[] version = new byte[len - 5 - 3];
                             if (len > 10)
                             {
                                 for (int i = 0; i < len - 5 - 3; i++)
                                 {
-                                    vision[i] = m.Raw[9 + i];
+                                    version[i] = m.Raw[9 + i];
                                 }
                             }  
-                            StringBuilder FW_vision = new StringBuilder();
-                            FW_vision.Append("FW Vision:");
-                            FW_vision.Append(Encoding.ASCII.GetString(vision));
-                            logWrite("Geted " + FW_vision.ToString());
+                            StringBuilder FW_version = new StringBuilder();
+                            FW_version.Append("FW Vision:");
+                            FW_version.Append(Encoding.ASCII.GetString(version));
+                            logWrite("Geted " + FW_version.ToString());
                             // The version text is expected as "main.minor". A part that is
                             // missing or not a number reads as 0.
-                            string[] str1 = Encoding.ASCII.GetString(vision).Split('.');
+                            string[] str1 = Encoding.ASCII.GetString(version).Split('.');
                             int.TryParse(str1[0], out int primary_version);
                             int.TryParse(str1.ElementAtOrDefault(1), out int minor_version);
                             BeginInvoke(new Action(() =>
                             {
-                                toolStripStatusLabel6.Text = FW_vision.ToString();
+                                toolStripStatusLabel6.Text = FW_version.ToString();
                             }));
                         }
                         break;
@@ -329,7 +329,7 @@ namespace Demo
                                 // higher, the device mode is shifted down by one and capped at 3
                                 // before it is used as the list index. For example, device mode 4
                                 // shows as index 3, "By User".
-                                if (FW_Main_vision > 0 && FW_Sub_vision >= 10)
+                                if (FW_Main_version > 0 && FW_Sub_version >= 10)
                                 {
                                     if (moed > 0)
                                     {
@@ -388,17 +388,17 @@ namespace Demo
                                 return;
                             }
                             get_device_infomation.Set();
-                            FW_Main_vision = m.Raw[4];
-                            FW_Sub_vision = m.Raw[5];
+                            FW_Main_version = m.Raw[4];
+                            FW_Sub_version = m.Raw[5];
                             byte FW_DEV_Type = m.Raw[6];
-                            byte FW_HD_Vision = m.Raw[7];
+                            byte FW_HD_Version = m.Raw[7];
 
                             BeginInvoke(new Action(() =>
                             {
-                                toolStripStatusLabel6.Text = "FW Vision: "+ FW_Main_vision.ToString() + "." + FW_Sub_vision.ToString();
+                                toolStripStatusLabel6.Text = "FW Vision: "+ FW_Main_version.ToString() + "." + FW_Sub_version.ToString();
                                 // The upgrade button turns green only when the firmware is at or
                                 // below main version 1 and below sub version 3.
-                                if (FW_Main_vision <= 1 && FW_Sub_vision < 3)
+                                if (FW_Main_version <= 1 && FW_Sub_version < 3)
                                 {
                                     buttonStartUpgrade.BackColor = Color.LightGreen;
                                 }
@@ -409,9 +409,9 @@ namespace Demo
                                     button_go_to_bl_mode.Enabled = true;
                             }));
                             logWrite("Devices information:");
-                            logWrite("FW_vision: " + FW_Main_vision.ToString()+"."+ FW_Sub_vision.ToString());
+                            logWrite("FW_vision: " + FW_Main_version.ToString()+"."+ FW_Sub_version.ToString());
                             logWrite("DEV_Type: " + FW_DEV_Type.ToString());
-                            logWrite("HD_vision: " + FW_HD_Vision.ToString());
+                            logWrite("HD_vision: " + FW_HD_Version.ToString());
                         }
                         break;
                     // After the device acknowledges the bootloader request, the port is closed
@@ -658,7 +658,7 @@ namespace Demo
             communicator.Com.Write(data, 0, 5);
             Communicator_OnRawDataSend(data, 5);            
         }       
-        private void send_get_vision_cmd()
+        private void send_get_version_cmd()
         {
             byte packet_number = 0;
             byte[] data = new byte[100];
@@ -670,7 +670,7 @@ namespace Demo
             communicator.Com.Write(data, 0, 5);
             Communicator_OnRawDataSend(data, 5);            
         }
-        private void send_get_dev_vision_cmd()
+        private void send_get_dev_version_cmd()
         {          
             byte packet_number = 0;
             byte[] data = new byte[10];
@@ -1034,12 +1034,12 @@ namespace Demo
                                 if (!is_in_boot_s.WaitOne(500))
                                 {
                                     get_device_infomation.Reset();
-                                    send_get_dev_vision_cmd();
+                                    send_get_dev_version_cmd();
                                     if (!get_device_infomation.WaitOne(500))
                                     {
-                                        get_fw_vision_s.Reset();
-                                        send_get_vision_cmd();
-                                        if (get_fw_vision_s.WaitOne(500))
+                                        get_fw_version_s.Reset();
+                                        send_get_version_cmd();
+                                        if (get_fw_version_s.WaitOne(500))
                                         {
                                             send_read_pram_cmd();
                                         }                                      
