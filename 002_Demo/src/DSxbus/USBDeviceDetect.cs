@@ -257,7 +257,7 @@ namespace DSxbus
                 RegQueryValueEx(hkey, valName, null, ref type, b, ref outSize);
                 // The decoded string keeps its trailing '\0', which callers strip with
                 // Split('\0').
-                return System.Text.UnicodeEncoding.Unicode.GetString(b);      // 解码
+                return Encoding.Unicode.GetString(b);      // 解码
             }
             else
             {
