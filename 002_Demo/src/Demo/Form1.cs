@@ -778,8 +778,7 @@ namespace Demo
             communicator.Com.Write(buf, 0, 20);
             Communicator_OnRawDataSend(buf, 20);
             // This waits up to 3 s on the UI thread, so the window freezes until the device
-            // replies. A reply is delivered through BeginInvoke, which cannot run while the UI
-            // thread is blocked.
+            // replies; the receive thread sets pram_set_s.
             if (!pram_set_s.WaitOne(3000))
             {
                 BeginInvoke(new Action(() =>
